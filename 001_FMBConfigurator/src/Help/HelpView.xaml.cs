@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace FMB.Configurator.Help
+{
+    /// <summary>
+    /// Interaction logic for HelpView.xaml
+    /// </summary>
+    public partial class HelpView : UserControl
+    {
+        public HelpView()
+        {
+            InitializeComponent();
+        }
+    }
+}
