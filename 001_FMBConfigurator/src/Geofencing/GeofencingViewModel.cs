@@ -12,23 +12,16 @@ using Jalterex.Functional;
 using Jalterex.MapControl;
 using Jalterex.MapControl.MapControlWpf;
 using Jalterex.MapControl.Shapes;
-using Jalterex.PortWrapper;
-using Jalterex.JalterexWpf.Model;
 using Jalterex.WPF.Base;
 using UI.Core.Config;
-using UI.Core.Dialogs;
 using UI.Core.Helpers;
 using UI.Core.Interfaces;
-using UI.Core.Portation;
 using DevExpress.Xpf.Map;
 using DevExpress.Map;
 using UI.Core.Factory.Controls;
 using UI.Core.Communication.Events;
 using System.Windows;
 using System.Windows.Controls;
-using Portation.Decoder;
-using Portation.Commands.UniqueDecodables.Jalterex_FME110;
-using Portation.ProtocolFactory;
 
 namespace FMB.Configurator.Geofencing
 {

@@ -2,7 +2,7 @@ using SerialPortWrapper;
 using SerialPortWrapper.Links.BlueToothLink;
 namespace UI.Core.Communication.ConnectionManagers
 {
-    public class BlueToothManager : ConnectionManagerBase<BlueToothManager, BlueToothLink>
+    public class BlueToothManager : SerialConnectionManagerBase<BlueToothManager, BlueToothLink>
     {
         /// <summary>
         /// Bluetooth gets a longer wait than the serial port, which uses 10000.

@@ -3,36 +3,19 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Threading;
-using FMB.Portation;
 using log4net;
-using SerialPortWrapper.Communication.CommandSender;
 using SerialPortWrapper.Response;
 using Jalterex.Functional;
 using Jalterex.WPF.Base;
 using UI.Core.Communication.Commands.AdvancedCommands;
-using UI.Core.Communication.Commands.Default;
-using UI.Core.Communication.Commands.Files;
-using UI.Core.Communication.Commands.FirmwareUpdate;
 using UI.Core.Communication.Commands.StoreConfiguration;
 using UI.Core.Communication.Extensions;
-using UI.Core.Communication.Factories;
-using UI.Core.Communication.Files;
-using UI.Core.Communication.Firmware;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Responses;
 using UI.Core.Communication.Responses.AdvancedResponses;
-using UI.Core.Download;
 using UI.Core.Factory.DynamicProperties;
-using UI.Core.Model.ControlPanel;
-using UI.Core.Model.SimPassword;
-using UI.Core.Model.TrackAndTrace;
-using UI.Core.Model.Users;
-using UI.Core.Persistence;
-using UI.Core.Upgrade;
 
 namespace UI.Core.Communication.ConnectionManagers
 {

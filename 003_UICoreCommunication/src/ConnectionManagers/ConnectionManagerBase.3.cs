@@ -42,24 +42,6 @@ namespace UI.Core.Communication.ConnectionManagers
             }
         }
 
-        private async Task<Result<DeviceInfo>> GetDeviceInfoFromPortInternal(string target, CancellationToken cancellationToken)
-        {
-            Log.DebugFormat("Connecting to {0}", target);
-
-            var result = await Link.OpenConnection(target, cancellationToken)
-                .OnSuccess(() => Link.WriteAsync(new DisableLogCommand(), cancellationToken))
-                .OnSuccess(() => GetDeviceInfoInternal(cancellationToken));
-
-            if (result.IsSuccess)
-            {
-                await Link.WriteAsync(new EnableLogCommand(), cancellationToken).OnBoth(() => Link.Close());
-            }
-
-            Log.DebugFormat("Finished with {0}", target);
-
-            return result;
-        }
-
         protected async Task<Result<DeviceInfo>> ConnectAsync(string target, CancellationToken cancellationToken)
         {
             await _semaphore.WaitAsync();

@@ -3,19 +3,14 @@ using System.Threading.Tasks;
 using Jalterex.Functional;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Commands;
-using UI.Core.Communication.Commands.PingRebootAndSynhronization;
 using UI.Core.Communication.Commands.StoreConfiguration;
 using UI.Core.Factory.DynamicProperties;
 using UI.Core.Communication.Commands.KeywordCommands;
-using UI.Core.Communication.Commands.Passwords;
 using SerialPortWrapper.Response;
-using UI.Core.Utilities;
-using SerialPortWrapper.Responses;
 using System.Collections.Generic;
 using System.Linq;
 using SerialPortWrapper.Interfaces;
 using System;
-using DataCommands;
 
 
 namespace UI.Core.Communication.ConnectionManagers
@@ -37,47 +32,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				SimPinOperationCommand cmd = new SimPinOperationCommand(operationCode, currentPin, newPin);
 				return await Link.WriteAsync(cmd, cancellationToken)
 					.OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Timeout", cancellationToken).ToResult("Failed set simpin"))
-					.OnSuccess(responseFrame => responseFrame.ToSimOperationInfo())
-					.ToResult("Failed to get response");
-			}
-			finally
-			{
-				_semaphore.Release();
-			}
-		}
-
-		///<summary>Sets the keyword through sending the specified commands
-		///and receiving responses to them.</summary>
-		public async Task<Result<KeywordInfo>> SetKeyword(String keyword, String keywordRepeat, CancellationToken cancellationToken)
-		{
-			await _semaphore.WaitAsync();
-
-			try
-			{
-				SetKeywordCommand cmd = new SetKeywordCommand(keyword, keywordRepeat);
-				return await Link.WriteAsync(cmd, cancellationToken)
-					.OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Timeout", cancellationToken).ToResult("Failed to set keyword"))
-					.OnSuccess(responseFrame => responseFrame.ToKeywordInfo())
-					.ToResult("Failed to get response");
-			}
-			finally
-			{
-				_semaphore.Release();
-			}
-		}
-
-		///<summary>Enters the keyword through sending the specified commands
-		///and receiving responses to them.</summary>
-		public async Task<Result<KeywordInfo>> EnterKeyword(String keyword, CancellationToken cancellationToken)
-		{
-			await _semaphore.WaitAsync();
-
-			try
-			{
-				EnterKeywordCommand cmd = new EnterKeywordCommand(keyword);
-				return await Link.WriteAsync(cmd, cancellationToken)
-					.OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Timeout", cancellationToken).ToResult("Failed enter keyword"))
-					.OnSuccess(responseFrame => responseFrame.ToKeywordInfo())
+					.OnSuccess(responseFrame => GetSimOperationInfoValues(responseFrame))
 					.ToResult("Failed to get response");
 			}
 			finally
@@ -97,7 +52,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				{
 					Result<int> result = await Link.WriteAsync(command, cancellationToken)
 						.OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Failed to get response", cancellationToken).ToResult("Failed to get response"))
-						.OnSuccess(response => response.ToSetParametersResult())
+						.OnSuccess(response => GetSetParametersValue(response))
 						.Ensure(paramCount => paramCount == command.ParameterCount, "SETPARAM_RESULT does not match");
 
 					if (result.IsFailure)
@@ -106,7 +61,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
 				return await Link.WriteAsync(new StoreConfigurationCommand(), cancellationToken)
 					.OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Timeout", cancellationToken).ToResult("Failed get responce"))
-					.OnSuccess(response => response.ToSetParametersResult())
+					.OnSuccess(response => GetStoreConfigurationValue(response))
 					.Ensure(result => result != 0, "Save command failed");
 			}
 			finally

@@ -2,18 +2,12 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
-using Resources;
-using SerialPortWrapper.CommandResultParsers;
-using SerialPortWrapper.Commands;
 using SerialPortWrapper.Response;
-using SerialPortWrapper.ResponseResultHandlers;
-using SerialPortWrapper.Services.Response;
 using Jalterex.Functional;
 using Jalterex.WPF.Base;
 using UI.Core.Communication.Commands;
 using UI.Core.Communication.Commands.KeywordCommands;
 using UI.Core.Communication.Interfaces;
-using UI.Core.Loggers;
 
 namespace UI.Core.Communication.ConnectionManagers
 {
@@ -33,66 +27,13 @@ namespace UI.Core.Communication.ConnectionManagers
                         ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token),
                                 Timeout, "Timeout", cancellationToken)
                             .ToResult("Failed to change keyword"))
-                    .OnSuccess(ParseKeywordInfoResult)
+                    .OnSuccess(ParseKeywordInfo)
                     .ToResult("Failed to get response");
             }
             finally
             {
                 _semaphore.Release();
             }
-        }
-
-        public async Task<Result<KeywordInfo>> EnterKeyword(string keyword,
-            CancellationToken cancellationToken = default(CancellationToken))
-        {
-            await _semaphore.WaitAsync();
-            try
-            {
-                var enterCommand = new EnterKeywordCommand(keyword);
-                return await Link.WriteAsync(enterCommand, cancellationToken)
-                    .OnSuccess(() =>
-                        ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token),
-                                Timeout, "Timeout", cancellationToken)
-                            .ToResult("Failed to get response"))
-                    .OnSuccess(ParseKeywordInfoResult)
-                    .ToResult("Failed to get response");
-            }
-            finally
-            {
-                _semaphore.Release();
-            }
-        }
-
-        public async Task<Result<KeywordInfo>> RemoveKeyword(CancellationToken cancellationToken = default(CancellationToken))
-        {
-            await _semaphore.WaitAsync();
-            try
-            {
-                var enterCommand = new RemoveKeywordCommand();
-                return await Link.WriteAsync(enterCommand, cancellationToken)
-                    .OnSuccess(() =>
-                        ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token),
-                                Timeout, "Timeout", cancellationToken)
-                            .ToResult("Failed to get keyword status"))
-                    .OnSuccess(ParseKeywordInfoResult)
-                    .ToResult("Failed to get response");
-            }
-            finally
-            {
-                _semaphore.Release();
-            }
-        }
-
-        private async Task<Result<KeywordInfo>> GetKeywordStatusInternal(CancellationToken cancellationToken)
-        {
-            var statusCommand = new GetKeywordStatusCommand();
-            return await Link.WriteAsync(statusCommand, cancellationToken)
-                .OnSuccess(() =>
-                    ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token),
-                            Timeout, "Timeout", cancellationToken)
-                        .ToResult("Failed to get keyword status"))
-                .OnSuccess(ParseKeywordInfoResult)
-                .ToResult("Failed to get response");
         }
 
         public async Task<Result<KeywordInfo>> DeviceDisconnect(CancellationToken cancellationToken = default(CancellationToken))
@@ -131,6 +72,11 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 _semaphore.Release();
             }
+        }
+
+        private void OnLogEnabled()
+        {
+            Log.DebugFormat("Device log enabled on {0}", Link.Name);
         }
     }
 }

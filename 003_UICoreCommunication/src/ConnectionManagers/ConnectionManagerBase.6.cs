@@ -9,7 +9,6 @@ using UI.Core.Communication.Commands;
 using UI.Core.Communication.Commands.KeywordCommands;
 using UI.Core.Communication.Commands.StoreConfiguration;
 using UI.Core.Communication.Interfaces;
-using UI.Core.Resources.Strings;
 
 namespace UI.Core.Communication.ConnectionManagers
 {
@@ -17,26 +16,6 @@ namespace UI.Core.Communication.ConnectionManagers
         where TConnectionManager : class, new()
         where TLink : ILink, new()
     {
-        public async Task<Result<KeywordInfo>> ChangeKeyword(string oldKeyword, string newKeyword, CancellationToken cancellationToken)
-        {
-            await _semaphore.WaitAsync();
-
-            try
-            {
-                var command = new ChangeKeywordCommand(oldKeyword, newKeyword);
-
-                return await Link
-                    .WriteAsync(command, cancellationToken)
-                    .OnSuccess(() => Link.ReadAsync(cancellationToken, null).ToResult("Failed to get response"))
-                    .OnSuccess(response => ParseKeywordInfo(response))
-                    .ToResult("Failed to get response");
-            }
-            finally
-            {
-                _semaphore.Release();
-            }
-        }
-
         public async Task<Result<string>> GetKeywordUnlockCode(string target, CancellationToken cancellationToken)
         {
             await _semaphore.WaitAsync();
@@ -98,42 +77,9 @@ namespace UI.Core.Communication.ConnectionManagers
             }
         }
 
-        public async Task<Result> ResetToDefault(CancellationToken cancellationToken)
-        {
-            await _semaphore.WaitAsync();
-
-            try
-            {
-                var command = new ResetToDefaultCommand();
-
-                var storeConfigurationCommand = new StoreConfigurationCommand();
-
-                var setResult = await Link
-                    .WriteAsync(command, cancellationToken)
-                    .OnSuccess(() => ResultTimeoutExtension
-                        .ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, new byte[] { (byte)'\r' }), Timeout, "Timeout", cancellationToken)
-                        .ToResult("Failed reset to default"))
-                    .OnSuccess(response => Link.WriteAsync(storeConfigurationCommand, cancellationToken))
-                    .OnSuccess(() => Link.ReadAsync(cancellationToken, new byte[] { (byte)'\r' }).ToResult("Failed get responce"))
-                    .OnSuccess(response =>
-                        int.TryParse(response.ResponseText, out var status) 
-                            ? Result.Ok(status) 
-                            : Result.Fail<int>(Strings.Connection_manager_reset_to_default_failed));
-
-                if (setResult.IsFailure)
-                    return setResult;
-
-                return Result.Ok();
-            }
-            finally
-            {
-                _semaphore.Release();
-            }
-        }
-
         private Maybe<KeywordInfo> ParseKeywordInfo(ResponseBase response)
         {
-            return new KeywordInfo("", "");
+            return GetKeywordInfo(response);
         }
     }
 }

@@ -6,12 +6,9 @@ using System.Threading.Tasks;
 using SerialPortWrapper.Interfaces;
 using SerialPortWrapper.Response;
 using Jalterex.Firmware;
-using Jalterex.Firmware.Conventions;
 using Jalterex.Functional;
-using UI.Core.Common;
 using UI.Core.Communication.Commands;
 using UI.Core.Communication.Commands.AdvancedCommands;
-using UI.Core.Communication.Commands.KeyValueCommands;
 using UI.Core.Communication.Commands.StoreConfiguration;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Responses.AdvancedResponses;
@@ -124,6 +121,49 @@ namespace UI.Core.Communication.ConnectionManagers
 
         protected virtual void OnFirmwareTransmissionStateChanged(Transmission t)
         {
+            onTransmissionStateChanged(this, t);
+        }
+
+        private static byte NextRequestId => AdvancedCommand.NextRequestId;
+
+        /// <summary>
+        /// The total records request is acknowledged with the number of records, which follow
+        /// one frame each; they are written to the file one line each, then removed from the
+        /// device when DoRemove says so.
+        /// </summary>
+        private async Task<Result> ReadRecordsInternal(FileInfo fileInfo, CancellationToken token)
+        {
+            using (await _semaphore.EnterAsync())
+            {
+                var total = GetTotalRecordsCommand();
+                if (total.IsFailure)
+                    return total;
+
+                var count = await AdvancedReadInternal(total.Value.ProtocolId, total.Value.RequestId, token)
+                    .Ensure(r => r.IsValid && r.CommandId == CommandId.TotalRecordsAck, "Response was not valid")
+                    .OnSuccess(GetAdditionalResponsesCount);
+                if (count.IsFailure)
+                    return count;
+
+                var records = new List<string>();
+                for (int i = 0; i < count.Value; i++)
+                {
+                    var record = (await Link.ReadAsync(total.Value.ProtocolId, total.Value.RequestId, token))
+                        .Bind(r => r.Result).Sequence(GetAdvancedResponse)
+                        .Ensure(r => r.IsValid && r.CommandId == CommandId.Record, "Record was not valid");
+                    if (record.IsFailure)
+                        return record;
+                    records.Add(GetRecord(record.Value).ToString());
+                }
+
+                File.WriteAllLines(fileInfo.FullName, records);
+                if (!DoRemove())
+                    return Result.Ok();
+
+                var remove = GetRemoveCommand();
+                return remove.IsFailure ? remove : await AdvancedReadInternal(remove.Value.ProtocolId, remove.Value.RequestId, token)
+                    .Ensure(r => r.IsValid && r.CommandId == CommandId.RemoveRecordsAck, "Response was not valid");
+            }
         }
 
         protected async Task<Result<AdvancedResponse>> AdvancedReadInternal(byte[] protocolId, byte[] requestId, CancellationToken token)

@@ -6,23 +6,17 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 
 using SerialPortWrapper;
-using InTheHand.Net.Sockets;
 using SerialPortWrapper.Response;
 using SerialPortWrapper.Interfaces;
 
 using Jalterex.Functional;
-using Jalterex.Function;
-using Jalterex.Firmware.Events;
-using Jalterex.Firmware.Constants;
 using Jalterex.PortableStuff.Constants;
 using Jalterex.Firmware.Functions.AT;
 
 using UI.Core.Enums;
 using UI.Core.Helpers;
-using UI.Core.Exceptions;
 using UI.Core.Factory.DynamicProperties;
 
-using Log = UI.Core.Log.Log;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Responses;
 using UI.Core.Communication.Responses.AdvancedResponses;
@@ -100,6 +94,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError("Unknown connection type");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     Link.ConnectionName = string.Concat(LetterSymbol.COM, Link.Name);
                     
@@ -144,6 +139,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError("Unknown connection type");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     if (!Link.IsOpen)
                         return Result.Success();
@@ -196,7 +192,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             using (await _semaphore.EnterAsync())
                 return await AT.Info().ExecuteAsync<InfoResponse>(Link, cancellationToken)
-                        .Convert(response => response.ToMaybe().Convert(r => r.ToDeviceInfo()));
+                        .Convert(response => response.ToMaybe().Convert(r => r.GetResponseValues()));
         }
 
         public virtual async Task<Result<DeviceInfo>> GetDeviceInfoFromPort(string target, CancellationToken cancellationToken)
@@ -226,6 +222,9 @@ namespace UI.Core.Communication.ConnectionManagers
 
         public async Task<Result<DeviceInfo>> Connect(string target, CancellationToken cancellationToken)
         {
+            if (Link.IsOpen && Link.Name != target)
+                await InternalDisconnect(cancellationToken);
+            Link.Name = target;
             Link.IsBusy = true;
             await Task.Delay(20);
             var connected = await InternalConnect(cancellationToken);
@@ -240,7 +239,7 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 var infoResult = await Result.Try(() => AT.Info().Execute<InfoResponse>(Link), ex =>
                 {
-                    Log.Error(ex, "Failed to execute Info");
+                    Log.Error("Failed to execute Info", ex);
                     switch (ConnectionType)
                     {
                         default:
@@ -248,6 +247,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         case ConnectionType.Debug:
                             return Result.CreateError("No device found");
                         case ConnectionType.Serial:
+                        case ConnectionType.BlueTooth:
                             return Result.CreateError($"No device found on {target}");
                     }
                 });
@@ -257,7 +257,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     var disconnectResult = await Disconnect(target, cancellationToken);
                     if (!disconnectResult.IsSuccess)
                     {
-                        Log.Error(disconnectResult.Error, "Failed to disconnect link on connect");
+                        Log.ErrorFormat("Failed to disconnect link on connect: {0}", disconnectResult.Error);
                         await Task.Delay(20);
                     }
 
@@ -265,7 +265,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     return Result.CreateError(infoResult);
                 }
 
-                var result = infoResult.MapSuccess(response => response.ToMaybe().Convert(r => r.ToDeviceInfo())).Convert(info =>
+                var result = infoResult.MapSuccess(response => response.ToMaybe().Convert(r => r.GetResponseValues())).Convert(info =>
                     info.Convert<DeviceInfo, Result<DeviceInfo>>(r => Result.Success(r),
                         () => Result.CreateError($"Failed to create ObjectInfo on {target}")));
 
@@ -313,7 +313,7 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 var storeResult = await ConfigurationOperations.StoreConfiguration(Link, propertyEntries, cancellationToken);
                 Link.IsBusy = false;
-                return Result.CreateError(storeResult);
+                return storeResult;
             }
 
             var connectResult = await Connect(Link.Name, cancellationToken);
@@ -325,7 +325,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
             var result = await ConfigurationOperations.StoreConfiguration(Link, propertyEntries, cancellationToken);
             Link.IsBusy = false;
-            return Result.CreateError(result);
+            return result;
         }
 
         #endregion
@@ -360,6 +360,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<SimOperationInfo>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     if (Link.IsOpen)
                         return Link.Availability == WrapperAvailability.Available
@@ -377,7 +378,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private async Task<Result<SimOperationInfo>> SimOperationSerial(string operationCode, string currentPin, string newPin, CancellationToken cancellationToken)
         {
-            var result = await Result.Try(() => AT.SimPin(operationCode, currentPin, newPin).Execute<SimOperationResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.ToInfo()));
+            var result = await Result.Try(() => AT.SimPin(operationCode, currentPin, newPin).Execute<SimOperationResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.GetResponseValues()));
             return result.Convert<Maybe<SimOperationInfo>, Result<SimOperationInfo>>(maybe => Result.Success(maybe.Value), () => new SimOperationInfo());
         }
 
@@ -392,6 +393,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<KeywordInfo>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     Link.IsBusy = true;
                     var result = await InternalSetKeyword(keyword, keywordRepeat, cancellationToken);
@@ -406,7 +408,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private async Task<Result<KeywordInfo>> InternalSetKeyword(string keyword, string keywordRepeat, CancellationToken cancellationToken)
         {
-            var result = await Result.Try(() => AT.Keyword(keyword, keywordRepeat).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.ToInfo()));
+            var result = await Result.Try(() => AT.Keyword(keyword, keywordRepeat).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.GetResponseValues()));
             return result.Convert<Maybe<KeywordInfo>, Result<KeywordInfo>>(maybe => Result.Success(maybe.Value), () => new KeywordInfo(false, KeywordStatus.NotSupported));
         }
 
@@ -425,7 +427,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             return Link != null && Link.IsOpen
                     ? await GetKeywordStatusInternal(cancellationToken)
-                    : await Connect(Link.Name, cancellationToken).Convert(r => Result.Success(r) as Result<KeywordInfo>);
+                    : await Connect(Link.Name, cancellationToken).OnSuccess(_ => GetKeywordStatusInternal(cancellationToken));
         }
 
         public async Task<Result<KeywordInfo>> GetKeywordStatus(string target, bool disableLog, CancellationToken cancellationToken)
@@ -438,7 +440,7 @@ namespace UI.Core.Communication.ConnectionManagers
             await Task.Delay(20);
             var result = Link != null && Link.IsOpen
                     ? await GetKeywordStatusInternal(cancellationToken)
-                    : await Connect(target, cancellationToken).Convert(r => Result.Success(r) as Result<KeywordInfo>);
+                    : await Connect(target, cancellationToken).OnSuccess(_ => GetKeywordStatusInternal(cancellationToken));
 
             switch (ConnectionType)
             {
@@ -446,6 +448,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     Link.IsBusy = false;
                     break;
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                     await Link.TryCloseAsync(cancellationToken);
                     break;
                 case ConnectionType.Debug:
@@ -472,7 +475,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             using (await _semaphore.EnterAsync())
             {
-                return await Result.Try(() => AT.Keyword().Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.ToInfo())).Convert(status =>
+                return await Result.Try(() => AT.Keyword().Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.GetResponseValues())).Convert(status =>
                         status.Convert<KeywordInfo, Result<KeywordInfo>>(value => Result.Success(value),
                             () => Result.CreateError("Failed to get KeywordStatus")));
             }
@@ -485,6 +488,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<KeywordInfo>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     Link.IsBusy = true;
                     var result = await InternalRemoveKeyword(cancellationToken);
@@ -505,6 +509,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<KeywordInfo>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     Link.IsBusy = true;
                     var result = await InternalChangeKeyword(oldKeyword, newKeyword, cancellationToken);
@@ -521,12 +526,13 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<string>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     if (Link.IsOpen && Link.Availability == WrapperAvailability.Available)
-                        return await UnlockCode(cancellationToken);
+                        return await GetKeywordUnlockCode(target, cancellationToken);
 
                     var connectResult = await Connect(target, cancellationToken);
-                    return connectResult.IsSuccess ? await UnlockCode(cancellationToken) : Result.CreateError<string>(connectResult.Error);
+                    return connectResult.IsSuccess ? await GetKeywordUnlockCode(target, cancellationToken) : Result.CreateError<string>(connectResult.Error);
                 }
             }
         }
@@ -538,6 +544,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<KeywordInfo>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     Link.IsBusy = true;
                     var result = await InternalEnterKeyword(code, cancellationToken);
@@ -551,7 +558,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             using (await _semaphore.EnterAsync())
             {
-                var result = await Result.Try(() => AT.Keyword(keyword).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.ToInfo()));
+                var result = await Result.Try(() => AT.Keyword(keyword).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.GetResponseValues()));
 
                 return result.Convert<Maybe<KeywordInfo>, Result<KeywordInfo>>(value => Result.Success(value.Value),
                     () => Result.CreateError("Failed to Enter Keyword"));
@@ -562,7 +569,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             using (await _semaphore.EnterAsync())
             {
-                var result = await Result.Try(() => AT.Keyword().Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.ToInfo()));
+                var result = await Result.Try(() => AT.Keyword(string.Empty, string.Empty).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.GetResponseValues()));
                 return result.Convert<Maybe<KeywordInfo>, Result<KeywordInfo>>(value => Result.Success(value.Value),
                     () => Result.CreateError("Failed to Remove Keyword"));
             }
@@ -572,7 +579,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             using (await _semaphore.EnterAsync())
             {
-                var result = await Result.Try(() => AT.Keyword(oldKeyword, newKeyword, newKeyword).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.ToInfo()));
+                var result = await Result.Try(() => AT.Keyword(oldKeyword, newKeyword, newKeyword).Execute<KeywordResponse>(Link)).Map(response => response.ToMaybe().Convert(r => r.GetResponseValues()));
                 return result.Convert<Maybe<KeywordInfo>, Result<KeywordInfo>>(value => Result.Success(value.Value), () => Result.CreateError("Failed to Change Keyword"));
             }
         }
@@ -592,6 +599,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError<KeywordInfo>($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     if (Link.IsOpen)
                         return await Result.Try(() => AT.SimDefault().Execute(Link));
@@ -615,6 +623,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 default:
                     return Result.CreateError($"This Manager does not support this type of connection {ConnectionType}");
                 case ConnectionType.Serial:
+                case ConnectionType.BlueTooth:
                 {
                     if (Link.IsOpen)
                         return await ReadRecordsInternal(fileInfo, token);

@@ -2,7 +2,7 @@ using SerialPortWrapper;
 using SerialPortWrapper.Links.SerialPortLink;
 namespace UI.Core.Communication.ConnectionManagers
 {
-    public class SerialPortManager : ConnectionManagerBase<SerialPortManager, SerialPortLink>
+    public class SerialPortManager : SerialConnectionManagerBase<SerialPortManager, SerialPortLink>
     {
         /// <summary>
         /// Wait used by SendAdvancedCommand. Bluetooth uses 15000 instead.

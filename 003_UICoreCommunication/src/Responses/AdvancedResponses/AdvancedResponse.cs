@@ -10,7 +10,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
     /// Frame layout: bytes 0-3 protocol id, 4-7 request id, 8-9 command id, 10-11 payload length,
     /// payload from byte 12, and the last two bytes the CRC.
     /// </summary>
-    internal class AdvancedResponse : ResponseBase
+    public class AdvancedResponse : ResponseBase
     {
         private readonly byte[] _protocolIdBytes = new byte[4];
         private readonly byte[] _requestIdBytes = new byte[4];
@@ -27,6 +27,8 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
         public ushort PayloadLength => EndianBitConverter.ToUInt16(this._payloadLengthBytes);
 
         public byte[] Payload { get; private set; }
+
+        public byte[] GetValue => Payload;
 
         public ushort Crc => EndianBitConverter.ToUInt16(this._crcBytes);
 
