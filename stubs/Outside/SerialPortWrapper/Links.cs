@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -84,6 +85,7 @@ namespace SerialPortWrapper
     /// <summary>A serial port link; advanced frames that it reads are made into TFrame.</summary>
     public abstract class LinkBase<TFrame> : ILink where TFrame : ResponseBase
     {
+        private readonly List<byte> _pending = new List<byte>();
         private SerialPort _port;
 
         protected LinkBase(int timeout)
@@ -112,6 +114,7 @@ namespace SerialPortWrapper
         public bool TryOpen(ILink link)
         {
             TryClose();
+            _pending.Clear();
             try
             {
                 _port = new SerialPort(link.ConnectionName) { ReadTimeout = 100, WriteTimeout = Timeout };
@@ -207,35 +210,45 @@ namespace SerialPortWrapper
         private Maybe<ResponseBase> Read(byte[] terminator, CancellationToken cancellationToken)
         {
             var deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
-            var bytes = new List<byte>();
-            while (IsOpen && DateTime.UtcNow < deadline)
+            var buffer = new byte[4096];
+            while (true)
             {
+                var response = Take(terminator);
+                if (response != null)
+                    return response;
+                if (!IsOpen || DateTime.UtcNow >= deadline)
+                    return Maybe<ResponseBase>.None;
+
                 cancellationToken.ThrowIfCancellationRequested();
-                int value;
                 try
                 {
-                    value = _port.BaseStream.ReadByte();
+                    _pending.AddRange(buffer.AsSpan(0, _port.BaseStream.Read(buffer, 0, buffer.Length)));
                 }
                 catch (TimeoutException)
                 {
-                    continue;
-                }
-
-                if (value < 0)
-                    break;
-                bytes.Add((byte)value);
-
-                if (bytes[0] == 0)
-                {
-                    if (bytes.Count >= 14 && bytes.Count == 14 + BinaryPrimitives.ReadUInt16BigEndian(bytes.Skip(10).Take(2).ToArray()))
-                        return (TFrame)Activator.CreateInstance(typeof(TFrame), bytes.ToArray());
-                }
-                else if (bytes.Count >= terminator.Length && bytes.Skip(bytes.Count - terminator.Length).SequenceEqual(terminator))
-                {
-                    return new ResponseDefault(bytes.Take(bytes.Count - terminator.Length).ToArray());
                 }
             }
-            return Maybe<ResponseBase>.None;
+        }
+
+        /// <summary>Takes the first whole reply out of what has been read; null while none is whole.</summary>
+        private ResponseBase Take(byte[] terminator)
+        {
+            if (_pending.Count > 0 && _pending[0] == 0)
+            {
+                int length = _pending.Count >= 12 ? 14 + BinaryPrimitives.ReadUInt16BigEndian(CollectionsMarshal.AsSpan(_pending).Slice(10)) : int.MaxValue;
+                if (_pending.Count < length)
+                    return null;
+                var frame = _pending.GetRange(0, length).ToArray();
+                _pending.RemoveRange(0, length);
+                return (TFrame)Activator.CreateInstance(typeof(TFrame), frame);
+            }
+
+            int end = CollectionsMarshal.AsSpan(_pending).IndexOf(terminator);
+            if (end < 0)
+                return null;
+            var text = _pending.GetRange(0, end).ToArray();
+            _pending.RemoveRange(0, end + terminator.Length);
+            return new ResponseDefault(text);
         }
     }
 
