@@ -7,6 +7,7 @@ namespace UI.Core.Helpers
     /// <summary>
     /// A semaphore for async code. A flow that already holds it enters again at once and gives
     /// it back when its outermost holder releases it, so a locked method may call another.
+    /// Tasks that the holder starts belong to its flow.
     /// </summary>
     public sealed class AsyncSemaphore
     {
