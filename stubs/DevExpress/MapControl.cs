@@ -100,7 +100,7 @@ namespace DevExpress.Xpf.Map
             Layers.ForEach(x => x.Map = this);
         }
 
-        // A click on a drawn shape selects its item, as the real control does in Single selection mode.
+        // In Single selection mode a click on a drawn shape selects its item.
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
             base.OnMouseDown(e);
