@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using DeviceStandIn;
 using SerialPortWrapper;
 using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Enums;
@@ -83,6 +84,17 @@ namespace Tests
             Assert.Equal(new object[] { 0u, 0u, (ushort)0, (ushort)0, 0u },
                 (await Manager.GetInternalDeviceStatus(None)).Value.Take(5).Select(v => v.Value));
             Assert.Equal(0u, State.SdUsedKb);
+
+            using (PseudoTerminal.Open("42"))
+            {
+                Manager.Link.Name = "42";
+                Manager.Link.Timeout = 300;
+                var unanswered = await Manager.FormatMicroSd(None);
+                Manager.Link.Timeout = 10000;
+
+                Assert.False(unanswered.IsSuccess);
+                Assert.False(Manager.Link.IsOpen);
+            }
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace Tests
         public async Task EnterKeywordUnlocksOnlyWithTheKeyword()
         {
             await Locked("abc");
+            await Manager.Disconnect(Port, None);
+            Assert.False((await Manager.OpenConnection(Port, false, None)).Value.IsUnlocked);
             Assert.False((await Manager.OpenConnection(Port, true, None)).Value.IsUnlocked);
 
             Assert.False((await Manager.EnterKeyword("abd", None)).Value.IsUnlocked);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using SerialPortWrapper.Response;
 using UI.Core.Communication;
 using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Communication.Responses;
@@ -75,6 +76,11 @@ namespace Tests
             Assert.False(info.SupportStatusesAndKeyWord("01.00.19"));
             Assert.True(info.SupportStatusesAndKeyWord("1.1.0"));
             Assert.False(info.Valid);
+
+            var detected = new DeviceInfo(new[] { new ResponseValue(0, "03.28.00-beta"), new ResponseValue(3, "352093081234567") });
+            Assert.False(detected.SupportStatuses);
+            Assert.Equal("352093081234567", detected.Imei);
+            Assert.False(info.SupportStatusesAndKeyWord("3"));
         }
 
         [Fact]
@@ -119,6 +125,10 @@ namespace Tests
             Assert.Equal((ushort)7, values[1].Value);
             Assert.Equal("abc", values[2].Value);
             Assert.Equal(3.1415927f, (float)values[3].Value, 5);
+
+            var longText = new string('x', 200);
+            var payloadWithLongText = new byte[] { 1, 0, 5, 16, 200 }.Concat(Ascii(longText)).ToArray();
+            Assert.Equal(longText, Assert.Single(new StatusDataResponse(Frame(CommandId.StatusData, payloadWithLongText)).GetValues()).Value);
         }
 
         [Fact]

@@ -121,16 +121,15 @@ namespace UI.Core.Communication
         }
 
         /// <summary>
-        /// The version must parse as a System.Version, meaning two to four numeric parts.
+        /// The version must parse as a System.Version, meaning two to four numeric parts; a version
+        /// that does not parse supports neither.
         /// </summary>
         public bool SupportStatusesAndKeyWord(string version)
         {
             // Parts compare numerically, so "01.00.20" equals 1.0.20. 1.0.19 is below it and 1.1.0
             // is above it.
             Version firmwareVersion = new Version("01.00.20");
-            Version deviceFirmwareVersion = new Version(version);
-            
-            return deviceFirmwareVersion >= firmwareVersion;
+            return Version.TryParse(version, out Version deviceFirmwareVersion) && deviceFirmwareVersion >= firmwareVersion;
         }
     }
 }

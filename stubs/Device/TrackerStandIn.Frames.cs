@@ -71,7 +71,7 @@ namespace DeviceStandIn
             return frame;
         }
 
-        /// <summary>A count byte (at most 255), then per entry: id, type, a length byte for strings (at most 127 ASCII characters), value.</summary>
+        /// <summary>A count byte (at most 255), then per entry: id, type, a length byte for strings (at most 255 ASCII characters), value.</summary>
         private static byte[] Entries(IEnumerable<(ushort Id, byte Type, object Value)> entries)
         {
             var list = entries.ToList();
@@ -94,7 +94,7 @@ namespace DeviceStandIn
                     case float v: BinaryPrimitives.WriteSingleBigEndian(data, v); size = 4; break;
                     case double v: BinaryPrimitives.WriteDoubleBigEndian(data, v); break;
                     case string text:
-                        data = Encoding.ASCII.GetBytes(text.Length > 127 ? text.Substring(0, 127) : text);
+                        data = Encoding.ASCII.GetBytes(text.Length > 255 ? text.Substring(0, 255) : text);
                         size = data.Length;
                         bytes.Add((byte)size);
                         break;

@@ -34,6 +34,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 .Bind(response => response.Ensure(
                     r => r.IsValid && r.CommandId == CommandId.StatusData, "Response was not valid"))
                 .Bind(GetStatusData)
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(_ => Link.CloseConnection());
         }
 
@@ -44,6 +45,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 .Bind(response => response.Ensure(r => r is AdvancedResponse, "Failed - received invalid response"))
                 .Bind(response => response.Ensure(
                     r => r.IsValid && r.CommandId == CommandId.FormatSdAck, "Response was not valid"))
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(() => Link.CloseConnection());
         }
 
@@ -55,6 +57,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 .Bind(response => response.Ensure(
                     r => r.IsValid && r.CommandId == CommandId.RequestLlsResponse, "Response was not valid"))
                 .Bind(response => Result.Ok(((AdvancedResponse) response).GetValue))
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(_ => Link.CloseConnection());
         }
 
@@ -67,6 +70,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         r.IsValid && r.CommandId == CommandId.ResetSentDataAck,
                     "Response was not valid"
                 ))
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(() => Link.CloseConnection());
         }
 
@@ -79,6 +83,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     r => r.IsValid && r.CommandId == CommandId.ResetReceivedDataAck,
                     "Response was not valid"
                 ))
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(() => Link.CloseConnection());
         }
 
@@ -91,6 +96,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         r.IsValid && r.CommandId == CommandId.ResetSentSmsAck,
                     "Response was not valid"
                 ))
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(() => Link.CloseConnection());
         }
 
@@ -103,6 +109,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         r.IsValid && r.CommandId == CommandId.ResetReceivedSmsAck,
                     "Response was not valid"
                 ))
+                .OnFailure(() => Link.CloseConnection())
                 .Bind(() => Link.CloseConnection());
         }
 

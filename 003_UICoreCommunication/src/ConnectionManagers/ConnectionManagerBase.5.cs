@@ -62,6 +62,8 @@ namespace UI.Core.Communication.ConnectionManagers
                     if (result.IsFailure)
                         return Result.Fail<KeywordInfo>("Failed to disable log");
                 }
+                else if ((await Link.OpenConnection(target, cancellationToken)).IsFailure)
+                    return Result.Fail<KeywordInfo>("Failed to open connection");
                 var res = await GetKeywordStatusInternal(cancellationToken);
                 if (disableLog)
                     await Link.WriteAsync(new EnableLogCommand(), cancellationToken)

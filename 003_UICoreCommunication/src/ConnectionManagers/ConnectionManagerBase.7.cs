@@ -48,9 +48,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
             foreach (var command in GetConfigurationCommands())
             {
-                await AdvancedReadInternal(command.Value.ProtocolId, command.Value.RequestId, cancellationToken)
+                var read = await AdvancedReadInternal(command.Value.ProtocolId, command.Value.RequestId, cancellationToken)
                     .OnSuccess(r => GetValuesInternal(r))
                     .WithSuccess(values => responseValues.AddRange(values));
+                if (read.IsFailure)
+                    return read;
             }
 
             return Result.From(true, responseValues);
@@ -59,8 +61,8 @@ namespace UI.Core.Communication.ConnectionManagers
         public async Task<Result> UpdateFirmwareAsync(string imei, string version, FileInfo fileInfo,
             CancellationToken cancellationToken)
         {
-            await _semaphore.WaitAsync();
             var updater = new FirmwareUpdater(imei, version, fileInfo, Link.Stream, DeviceType.Fmb936);
+            await _semaphore.WaitAsync();
             try
             {
                 updater.OnTransmissionStateChanged += OnFirmwareTransmissionStateChanged;

@@ -468,6 +468,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     break;
             }
 
+            Link.IsBusy = false;
             return result;
         }
 

@@ -29,6 +29,10 @@ namespace UI.Core.Communication.Responses
                 return null;
             }
             int lastIndex = this.ResponseText.LastIndexOf(":", StringComparison.InvariantCultureIgnoreCase);
+            if (lastIndex < 0)
+            {
+                return null;
+            }
             int r_tail = this.ResponseText.IndexOf("\r", lastIndex, StringComparison.InvariantCultureIgnoreCase);
             if (r_tail <= lastIndex)
             {

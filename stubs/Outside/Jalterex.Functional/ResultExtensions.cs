@@ -112,6 +112,14 @@ namespace Jalterex.Functional
             return result;
         }
 
+        /// <summary>Runs the action when the result is a failure; the result is kept.</summary>
+        public static T OnFailure<T>(this T result, Action action) where T : Result
+        {
+            if (result.IsFailure)
+                action();
+            return result;
+        }
+
         public static async Task<T> OnBoth<T>(this Task<Result> task, Func<Result, T> function) => function(await task);
 
         public static async Task<Result<T>> Ensure<T>(this Task<Result<T>> task, Func<T, bool> predicate, string error) =>

@@ -44,10 +44,10 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
 
                 if (parameterData.DataType == typeof(string))
                 {
-                    // The string length is one byte read as signed, so it covers lengths 0 to 127.
+                    // The string length is one unsigned byte, so it covers lengths 0 to 255.
                     Buffer.BlockCopy(Payload, i, responseStringLen, 0, 1);
                     i += 1;
-                    dataSize = SerialPortWrapper.EndianBitConverter.ToSByte(responseStringLen);
+                    dataSize = SerialPortWrapper.EndianBitConverter.ToByte(responseStringLen);
                 }
                 var data = new byte[dataSize];
                 Buffer.BlockCopy(Payload, i, data, 0, dataSize);
