@@ -535,7 +535,7 @@ namespace FMB.Configurator.Geofencing
             var y2 = (double)geozone.Y2.GetModelValue();
             var radius = (double)geozone.Radius.GetModelValue() / 1000;
 
-            if (x2 != 0 && y2 != 0)
+            if (x2 != 0 || y2 != 0)
             {
                 return CreateEllipseFromRectangle(geozone);
             }

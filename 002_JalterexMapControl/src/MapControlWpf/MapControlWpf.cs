@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -210,7 +211,7 @@ namespace Jalterex.MapControl.MapControlWpf
         {
             var y = center.Latitude - location.Latitude;
             var x = center.Longitude - location.Longitude;
-            var geoSize = new Size(Math.Abs(y), Math.Abs(x));
+            var geoSize = new Size(Math.Abs(x), Math.Abs(y));
             var size = DrawingLayer.GeoToKilometersSize(center, geoSize);
             var radius = Math.Sqrt((size.Height * size.Height) + (size.Width * size.Width));
             return radius;
@@ -315,15 +316,39 @@ namespace Jalterex.MapControl.MapControlWpf
                 return;
             }
 
+            var oldCollection = e.OldValue as ObservableCollection<MapGeometryItem>;
+            if (oldCollection != null)
+            {
+                oldCollection.CollectionChanged -= control.MapGeometryShapes_CollectionChanged;
+                foreach (var item in oldCollection)
+                {
+                    item.PropertyChanged -= control.MapGeometryItem_PropertyChanged;
+                }
+            }
+
             var collection = e.NewValue as ObservableCollection<MapGeometryItem>;
             if (collection == null)
             {
                 return;
             }
 
+            collection.CollectionChanged += control.MapGeometryShapes_CollectionChanged;
             foreach (var item in collection)
             {
                 item.PropertyChanged += control.MapGeometryItem_PropertyChanged;
+            }
+        }
+
+        private void MapGeometryShapes_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            foreach (var item in e.OldItems?.OfType<MapGeometryItem>() ?? Enumerable.Empty<MapGeometryItem>())
+            {
+                item.PropertyChanged -= MapGeometryItem_PropertyChanged;
+            }
+
+            foreach (var item in e.NewItems?.OfType<MapGeometryItem>() ?? Enumerable.Empty<MapGeometryItem>())
+            {
+                item.PropertyChanged += MapGeometryItem_PropertyChanged;
             }
         }
 
