@@ -55,57 +55,52 @@ namespace UI.Core.Communication
             {
                 // Null values and non-integer keys are skipped. If a key repeats, the later value
                 // overwrites the earlier one.
-                if (responseValue.Value != null && int.TryParse(responseValue.Key.ToString(), out int result1))
+                if (responseValue.Value != null && int.TryParse(responseValue.Key.ToString(), out int key))
                 {
-                    if (result1 == 0)
+                    if (key == 0)
                     {
                         this.FirmwareVersion = responseValue.Value.ToString();
                         SupportStatuses = SupportStatusesAndKeyWord(FirmwareVersion);
                     }
-                    if (result1 == 1)
+                    if (key == 1)
                         this.ConfigurationVersion = responseValue.Value.ToString();
-                    if (result1 == 2)
+                    if (key == 2)
                         this.HwVersion = responseValue.Value.ToString();
-                    if (result1 == 3)
+                    if (key == 3)
                         this.Imei = responseValue.Value.ToString();
-                    if (result1 == 4)
+                    if (key == 4)
                     {
-                        int result2 = 0;
-                        if (int.TryParse(responseValue.Value.ToString(), out result2))
-                            this.ActiveSim = result2 + 1;
+                        if (int.TryParse(responseValue.Value.ToString(), out int number))
+                            this.ActiveSim = number + 1;
                     }
-                    if (result1 == 5)
+                    if (key == 5)
                         this.Sim1Status = responseValue.Value.ToString();
-                    if (result1 == 6)
+                    if (key == 6)
                         this.Sim2Status = responseValue.Value.ToString();
-                    if (result1 == 7)
+                    if (key == 7)
                     {
-                        int result2 = 0;
-                        if (int.TryParse(responseValue.Value.ToString(), out result2))
-                            this.ActiveSimRetryLeft = result2;
+                        if (int.TryParse(responseValue.Value.ToString(), out int number))
+                            this.ActiveSimRetryLeft = number;
                     }
-                    if (result1 == 8)
+                    if (key == 8)
                     {
-                        int result2 = 0;
-                        if (int.TryParse(responseValue.Value.ToString(), out result2))
+                        if (int.TryParse(responseValue.Value.ToString(), out int number))
                         {
                             // The key's presence with a numeric value enables keyword support.
                             // Authorized is set only when that value is 1.
                             KeywordSupported = true;
-                            Authorized = result2 == 1;
+                            Authorized = number == 1;
                         }
                     }
-                    if (result1 == 9)
+                    if (key == 9)
                     {
-                        int result2 = 0;
-                        if (int.TryParse(responseValue.Value.ToString(), out result2))
-                            ActiveSimLockEnabled = result2 == 1;
+                        if (int.TryParse(responseValue.Value.ToString(), out int number))
+                            ActiveSimLockEnabled = number == 1;
                     }
-                    if (result1 == 10)
+                    if (key == 10)
                     {
-                        int result2 = 0;
-                        if (int.TryParse(responseValue.Value.ToString(), out result2))
-                            ReadRecordsEnabled = result2 == 1;
+                        if (int.TryParse(responseValue.Value.ToString(), out int number))
+                            ReadRecordsEnabled = number == 1;
                     }
                 }
             }

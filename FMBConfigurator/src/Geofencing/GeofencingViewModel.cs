@@ -277,22 +277,22 @@ namespace FMB.Configurator.Geofencing
         {
             if (e.Action == NotifyCollectionChangedAction.Remove)
             {
-                var original = (e.OldItems.Cast<Geozone>()).ToList();
+                var removed = (e.OldItems.Cast<Geozone>()).ToList();
 
-                foreach (var geozone in original)
+                foreach (var geozone in removed)
                 {
-                    geozone.PropertyChanged -= selectedZone_PropertyChanged;
+                    geozone.PropertyChanged -= Zone_PropertyChanged;
                     Model.MapShapes.RemoveAt(geozone.Id);
                 }
 
             }
             else if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                var modified = (e.NewItems.Cast<Geozone>()).ToList();
+                var added = (e.NewItems.Cast<Geozone>()).ToList();
 
-                foreach (var geozone in modified)
+                foreach (var geozone in added)
                 {
-                    geozone.PropertyChanged += selectedZone_PropertyChanged;
+                    geozone.PropertyChanged += Zone_PropertyChanged;
 
                     var mapGeometryItem = new MapGeometryItem
                     {
@@ -317,7 +317,7 @@ namespace FMB.Configurator.Geofencing
         {
             var geozone = Model.Zones[mapGeometry.Id];
             geozone.IsSelected = mapGeometry.IsSelected;
-            geozone.PropertyChanged -= selectedZone_PropertyChanged;
+            geozone.PropertyChanged -= Zone_PropertyChanged;
 
             var switchValueObject = geozone.Priority.Property.GetModelValue();
 
@@ -363,7 +363,7 @@ namespace FMB.Configurator.Geofencing
             }
             finally
             {
-                geozone.PropertyChanged += selectedZone_PropertyChanged;
+                geozone.PropertyChanged += Zone_PropertyChanged;
             }
 
         }
@@ -383,7 +383,7 @@ namespace FMB.Configurator.Geofencing
             Model.Zones.FirstOrDefault(x => x.Id == mapGeometry.Id).IsSelected = true;
         }
 
-        private void selectedZone_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Zone_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var zone = sender as Geozone;
 

@@ -20,9 +20,9 @@ namespace Jalterex.MapControl.MapControlWpf
     {
         private bool _drawingMode;
         private GeoPoint _startGeoPoint;
-        private GeoPoint _endgGeoPoint;
+        private GeoPoint _endGeoPoint;
         private GeoPoint _newItemStartGeoPoint;
-        private GeoPoint _newItemEndgGeoPoint;
+        private GeoPoint _newItemEndGeoPoint;
         private double _newItemRadius;
 
         public MapControlWpf()
@@ -128,18 +128,18 @@ namespace Jalterex.MapControl.MapControlWpf
                     return;
                 }
 
-                _endgGeoPoint = DrawingLayer.ScreenToGeoPoint(e.GetPosition(DrawingLayer));
+                _endGeoPoint = DrawingLayer.ScreenToGeoPoint(e.GetPosition(DrawingLayer));
 
                 if (IsDrawingEllipse)
                 {
-                    double radius = CalculateRadius(_startGeoPoint, _endgGeoPoint);
+                    double radius = CalculateRadius(_startGeoPoint, _endGeoPoint);
                     ReDrawMapShape(MapItemsFactory.GetMapEllipse(_startGeoPoint, radius));
                     return;
                 }
 
                 if (IsDrawingRectangle)
                 {
-                    ReDrawMapShape(MapItemsFactory.GetMapRectangle(_startGeoPoint, _endgGeoPoint));
+                    ReDrawMapShape(MapItemsFactory.GetMapRectangle(_startGeoPoint, _endGeoPoint));
                 }
             }
         }
@@ -153,12 +153,12 @@ namespace Jalterex.MapControl.MapControlWpf
                     return;
                 }
 
-                _endgGeoPoint = DrawingLayer.ScreenToGeoPoint(e.GetPosition(DrawingLayer));
+                _endGeoPoint = DrawingLayer.ScreenToGeoPoint(e.GetPosition(DrawingLayer));
 
                 if (IsDrawingEllipse)
                 {
 
-                    double radius = CalculateRadius(_startGeoPoint, _endgGeoPoint);
+                    double radius = CalculateRadius(_startGeoPoint, _endGeoPoint);
 
                     if (radius > uint.MaxValue)
                     {
@@ -173,14 +173,14 @@ namespace Jalterex.MapControl.MapControlWpf
                 }
                 else if (IsDrawingRectangle)
                 {
-                    ReDrawMapShape(MapItemsFactory.GetMapRectangle(_startGeoPoint, _endgGeoPoint));
+                    ReDrawMapShape(MapItemsFactory.GetMapRectangle(_startGeoPoint, _endGeoPoint));
                 }
 
                 _newItemStartGeoPoint = _startGeoPoint;
-                _newItemEndgGeoPoint = _endgGeoPoint;
+                _newItemEndGeoPoint = _endGeoPoint;
 
                 _startGeoPoint = null;
-                _endgGeoPoint = null;
+                _endGeoPoint = null;
             }
         }
 
@@ -285,8 +285,8 @@ namespace Jalterex.MapControl.MapControlWpf
 
         public ICommand SelectedGeometry
         {
-            get => (ICommand)GetValue(SelectedZoneProperty);
-            set => SetValue(SelectedZoneProperty, value);
+            get => (ICommand)GetValue(SelectedGeometryProperty);
+            set => SetValue(SelectedGeometryProperty, value);
         }
 
         private void EllipseButton_Checked(object sender, RoutedEventArgs e)
@@ -421,7 +421,7 @@ namespace Jalterex.MapControl.MapControlWpf
               typeof(MapControlWpf),
               new PropertyMetadata(null));
 
-        public static readonly DependencyProperty SelectedZoneProperty = DependencyProperty.Register("SelectedGeometry",
+        public static readonly DependencyProperty SelectedGeometryProperty = DependencyProperty.Register("SelectedGeometry",
             typeof(ICommand), typeof(MapControlWpf), new PropertyMetadata(null));
 
         private void MapControl_OnLoaded(object sender, RoutedEventArgs e)

@@ -44,15 +44,15 @@ namespace Jalterex.MapControl.MapControlWpf
             return mapRectangle;
         }
 
-        public static MapRectangle GetMapRectangle(double centerLat, double centerLng, double radius)
+        public static MapRectangle GetMapRectangle(double centerLat, double centerLng, double side)
         {
             var center = new GeoPoint(centerLat, centerLng);
             var mapRectangle =
                 MapRectangle.CreateByCenter(
                     new GeoMapCoordinateSystem(),
                     center,
-                    radius,
-                    radius);
+                    side,
+                    side);
             return mapRectangle;
         }
 

@@ -21,8 +21,8 @@ namespace UI.Core.Communication.ConnectionManagers
             await _semaphore.WaitAsync();
             try
             {
-                var enterCommand = new ChangeKeywordCommand(oldKeyword, newKeyword);
-                return await Link.WriteAsync(enterCommand, cancellationToken)
+                var changeCommand = new ChangeKeywordCommand(oldKeyword, newKeyword);
+                return await Link.WriteAsync(changeCommand, cancellationToken)
                     .OnSuccess(() =>
                         ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token),
                                 Timeout, "Timeout", cancellationToken)

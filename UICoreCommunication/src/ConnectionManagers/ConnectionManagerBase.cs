@@ -58,7 +58,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         #region Events
 
-        private TransmissionEventHandler onTransmissionStateChanged = (param0, param1) => { };
+        private TransmissionEventHandler onTransmissionStateChanged = (sender, transmission) => { };
 
         public event TransmissionEventHandler OnTransmissionStateChanged
         {

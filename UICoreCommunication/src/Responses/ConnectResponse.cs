@@ -27,8 +27,6 @@ namespace UI.Core.Communication.Responses
         {
             var responseRegex = new Regex(ResponseRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);
             var responseMatch = responseRegex.Match(ResponseText);
-            string open = responseMatch.Groups["open"].Value;
-            string close = responseMatch.Groups["close"].Value;
             string parameters = responseMatch.Groups["params"].Value;
 
             var bodyRegex = new Regex(BodyRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);

@@ -22,9 +22,9 @@ namespace UI.Core.Communication.Responses
             {
                 return null;
             }
-            int head2 = this.ResponseText.LastIndexOf("<", StringComparison.InvariantCultureIgnoreCase);
-            int tail2 = this.ResponseText.LastIndexOf(">", StringComparison.InvariantCultureIgnoreCase);
-            if (tail2 <= head2)
+            int closeHead = this.ResponseText.LastIndexOf("<", StringComparison.InvariantCultureIgnoreCase);
+            int closeTail = this.ResponseText.LastIndexOf(">", StringComparison.InvariantCultureIgnoreCase);
+            if (closeTail <= closeHead)
             {
                 return null;
             }
@@ -33,26 +33,24 @@ namespace UI.Core.Communication.Responses
             {
                 return null;
             }
-            int r_tail = this.ResponseText.IndexOf("\r", lastIndex, StringComparison.InvariantCultureIgnoreCase);
-            if (r_tail <= lastIndex)
+            int countEnd = this.ResponseText.IndexOf("\r", lastIndex, StringComparison.InvariantCultureIgnoreCase);
+            if (countEnd <= lastIndex)
             {
                 return null;
             }
             // The closing tag must start after the opening tag ends, so a single tag fails.
-            if (head2 <= tail)
+            if (closeHead <= tail)
             {
                 return null;
             }
-            string open = this.ResponseText.Substring(head, tail - head + 1);
-            string close = this.ResponseText.Substring(head2, tail2 - head2 + 1);
-            string countStr = this.ResponseText.Substring(lastIndex + 1, r_tail - lastIndex - 1);
+            string countStr = this.ResponseText.Substring(lastIndex + 1, countEnd - lastIndex - 1);
             int count = 0;
             if (!int.TryParse(countStr, out count))
             {
                 return null;
             }
             // Body lines are the text between the two tags.
-            string text = this.ResponseText.Substring(tail + 1, head2 - tail - 1);
+            string text = this.ResponseText.Substring(tail + 1, closeHead - tail - 1);
             string[] all = text.Split(new[] { "\r" }, StringSplitOptions.RemoveEmptyEntries);
             List<ResponseValue> values = new List<ResponseValue>();
             foreach (string item in all)

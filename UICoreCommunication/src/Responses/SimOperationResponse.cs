@@ -23,16 +23,16 @@ namespace UI.Core.Communication.Responses
             if (values.Length < 1)
                 return null;
             // A colon inside either part breaks the two-part split.
-            string[] activeValue = values[0].Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
-            if (activeValue.Length != 2)
+            string[] tagAndValue = values[0].Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
+            if (tagAndValue.Length != 2)
                 return null;
-            if (!string.Equals(activeValue[0], "<SIMPIN_OP_RESULT>", StringComparison.InvariantCultureIgnoreCase))
+            if (!string.Equals(tagAndValue[0], "<SIMPIN_OP_RESULT>", StringComparison.InvariantCultureIgnoreCase))
                 return null;
-            string[] activeSim = activeValue[1].Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-            if (activeSim.Length != 2)
+            string[] simAndPin = tagAndValue[1].Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            if (simAndPin.Length != 2)
                 return null;
 
-            var simOperationInfo = new SimOperationInfo(activeSim[0], activeSim[1]);
+            var simOperationInfo = new SimOperationInfo(simAndPin[0], simAndPin[1]);
 
             return simOperationInfo;
         }
