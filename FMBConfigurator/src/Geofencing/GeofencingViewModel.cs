@@ -104,7 +104,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.Priority.ParameterType = "Byte";
                     }
 
-                    geozone.Priority = StateSwitchControl.Create(parameterId, configuration.GeozoneCollection.Priority, (object)0);
+                    geozone.Priority = StateSwitchControl.Create(parameterId, configuration.GeozoneCollection.Priority, 0);
                 }
 
                 if (configuration.GeozoneCollection.GenerateEvent != null)
@@ -114,7 +114,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.GenerateEvent.ParameterType = "Byte";
                     }
 
-                    geozone.EventType = StateSwitchControl.Create(parameterId + 1, configuration.GeozoneCollection.GenerateEvent, (object)0);
+                    geozone.EventType = StateSwitchControl.Create(parameterId + 1, configuration.GeozoneCollection.GenerateEvent, 0);
                 }
 
                 if (configuration.GeozoneCollection.EventualRecords != null)
@@ -124,7 +124,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.EventualRecords.ParameterType = "Byte";
                     }
 
-                    geozone.EventOnly = StateSwitchControl.Create(parameterId + 2, configuration.GeozoneCollection.EventualRecords, (object)0);
+                    geozone.EventOnly = StateSwitchControl.Create(parameterId + 2, configuration.GeozoneCollection.EventualRecords, 0);
                 }
 
                 if (configuration.GeozoneCollection.ShapeType != null)
@@ -134,7 +134,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.ShapeType.ParameterType = "Byte";
                     }
 
-                    geozone.ShapeType = StateSwitchControl.Create(parameterId + 4, configuration.GeozoneCollection.ShapeType, (object)1);
+                    geozone.ShapeType = StateSwitchControl.Create(parameterId + 4, configuration.GeozoneCollection.ShapeType, 1);
                 }
 
                 if (configuration.GeozoneCollection.FrameBorder != null)
@@ -144,7 +144,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.FrameBorder.ParameterType = "UInt16";
                     }
 
-                    geozone.FrameBorder = IntegerUpDownControl.Create(parameterId + 3, configuration.GeozoneCollection.FrameBorder, (object)1);
+                    geozone.FrameBorder = IntegerUpDownControl.Create(parameterId + 3, configuration.GeozoneCollection.FrameBorder, 1);
                 }
 
                 if (configuration.GeozoneCollection.Radius != null)
@@ -154,7 +154,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.Radius.ParameterType = "UInt16";
                     }
 
-                    geozone.Radius = IntegerUpDownControl.Create(parameterId + 5, configuration.GeozoneCollection.Radius, (object)5);
+                    geozone.Radius = IntegerUpDownControl.Create(parameterId + 5, configuration.GeozoneCollection.Radius, 5);
                 }
 
                 if (configuration.GeozoneCollection.LongitudeX1 != null)
@@ -164,7 +164,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.LongitudeX1.ParameterType = "Double";
                     }
 
-                    geozone.X1 = DoubleUpDownControl.Create(parameterId + 6, configuration.GeozoneCollection.LongitudeX1, (object)0);
+                    geozone.X1 = DoubleUpDownControl.Create(parameterId + 6, configuration.GeozoneCollection.LongitudeX1, 0);
                 }
 
                 if (configuration.GeozoneCollection.LatitudeY1 != null)
@@ -174,7 +174,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.LatitudeY1.ParameterType = "Double";
                     }
 
-                    geozone.Y1 = DoubleUpDownControl.Create(parameterId + 7, configuration.GeozoneCollection.LatitudeY1, (object)0);
+                    geozone.Y1 = DoubleUpDownControl.Create(parameterId + 7, configuration.GeozoneCollection.LatitudeY1, 0);
                 }
 
                 if (configuration.GeozoneCollection.LongitudeX2 != null)
@@ -184,7 +184,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.LongitudeX2.ParameterType = "Double";
                     }
 
-                    geozone.X2 = DoubleUpDownControl.Create(parameterId + 8, configuration.GeozoneCollection.LongitudeX2, (object)0);
+                    geozone.X2 = DoubleUpDownControl.Create(parameterId + 8, configuration.GeozoneCollection.LongitudeX2, 0);
                 }
 
                 if (configuration.GeozoneCollection.LatitudeY2 != null)
@@ -194,7 +194,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.LatitudeY2.ParameterType = "Double";
                     }
 
-                    geozone.Y2 = DoubleUpDownControl.Create(parameterId + 9, configuration.GeozoneCollection.LatitudeY2, (object)0);
+                    geozone.Y2 = DoubleUpDownControl.Create(parameterId + 9, configuration.GeozoneCollection.LatitudeY2, 0);
                 }
 
                 if (configuration.GeozoneCollection.Overspeeding != null)
@@ -204,7 +204,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.Overspeeding.ParameterType = "Byte";
                     }
 
-                    geozone.Overspeeding = StateSwitchControl.Create(parameterId + 10, configuration.GeozoneCollection.Overspeeding, (object)0);
+                    geozone.Overspeeding = StateSwitchControl.Create(parameterId + 10, configuration.GeozoneCollection.Overspeeding, 0);
                 }
 
                 if (configuration.GeozoneCollection.MaxSpeed != null)
@@ -214,7 +214,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.MaxSpeed.ParameterType = "Byte";
                     }
 
-                    geozone.MaxAllowedSpeed = IntegerUpDownControl.Create(parameterId + 11, configuration.GeozoneCollection.MaxSpeed, (object)90);
+                    geozone.MaxAllowedSpeed = IntegerUpDownControl.Create(parameterId + 11, configuration.GeozoneCollection.MaxSpeed, 90);
                 }
 
                 if (configuration.GeozoneCollection.SendSmsTo != null)
@@ -234,7 +234,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.SendSmsTo.Label = "Send SMS to";
                     }
 
-                    geozone.SendSmsTo = ComboBoxControl.Create(comboBoxParameterId, configuration.GeozoneCollection.SendSmsTo, (object)0);
+                    geozone.SendSmsTo = ComboBoxControl.Create(comboBoxParameterId, configuration.GeozoneCollection.SendSmsTo, 0);
                 }
 
                 if (configuration.GeozoneCollection.SmsText != null)
@@ -244,7 +244,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.SmsText.ParameterType = "String";
                     }
 
-                    geozone.SmsText = TextBoxControl.Create(textBoxParameterId, configuration.GeozoneCollection.SmsText, (object)$"Geozone Zone {(i + 1)}");
+                    geozone.SmsText = TextBoxControl.Create(textBoxParameterId, configuration.GeozoneCollection.SmsText, $"Geozone Zone {i + 1}");
                 }
 
 
@@ -253,7 +253,7 @@ namespace FMB.Configurator.Geofencing
 
             if (configuration.OutputControl != null)
             {
-                Model.OutputControl = StateSwitchControl.Create(configuration.OutputControl.ParameterId, configuration.OutputControl, (object)0);
+                Model.OutputControl = StateSwitchControl.Create(configuration.OutputControl.ParameterId, configuration.OutputControl, 0);
             }
 
             Model.SelectedZone = Model.Zones.FirstOrDefault();
@@ -277,7 +277,7 @@ namespace FMB.Configurator.Geofencing
         {
             if (e.Action == NotifyCollectionChangedAction.Remove)
             {
-                var removed = (e.OldItems.Cast<Geozone>()).ToList();
+                var removed = e.OldItems.Cast<Geozone>().ToList();
 
                 foreach (var geozone in removed)
                 {
@@ -288,7 +288,7 @@ namespace FMB.Configurator.Geofencing
             }
             else if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                var added = (e.NewItems.Cast<Geozone>()).ToList();
+                var added = e.NewItems.Cast<Geozone>().ToList();
 
                 foreach (var geozone in added)
                 {
@@ -323,7 +323,7 @@ namespace FMB.Configurator.Geofencing
 
             if (switchValueObject.ToString() == "0" && mapGeometry.MapShape != null && geozone.IsSelected)
             {
-                geozone.Priority.UpdateValue((object)1);
+                geozone.Priority.UpdateValue(1);
             }
 
             try
@@ -337,7 +337,7 @@ namespace FMB.Configurator.Geofencing
                     geozone.X2.UpdateValue(0);
                     geozone.Y2.UpdateValue(0);
                     geozone.ShapeType.UpdateValue((byte)ShapeType.Circle);
-                    uint radius = (uint)(((ellipse.Width * 1000) / 2) < UInt32.MaxValue ? (uint)((ellipse.Width * 1000) / 2) : UInt32.MaxValue);
+                    uint radius = ((ellipse.Width * 1000) / 2) < UInt32.MaxValue ? (uint)((ellipse.Width * 1000) / 2) : UInt32.MaxValue;
                     geozone.Radius.UpdateValue(radius);
 
                     Model.MapShapes[geozone.Id].MapShape = _shapeConstructor.CreateMapGeometry(geozone);
@@ -438,7 +438,7 @@ namespace FMB.Configurator.Geofencing
                 geozone.X2.UpdateValue(0);
                 geozone.Y2.UpdateValue(0);
                 geozone.ShapeType.UpdateValue((byte)ShapeType.Circle);
-                uint radius = (uint)(((ellipse.Width * 1000) / 2) < UInt32.MaxValue ? (uint)((ellipse.Width * 1000) / 2) : UInt32.MaxValue);
+                uint radius = ((ellipse.Width * 1000) / 2) < UInt32.MaxValue ? (uint)((ellipse.Width * 1000) / 2) : UInt32.MaxValue;
                 geozone.Radius.UpdateValue(radius);
             }
             else if (mapShape is MapRectangle)

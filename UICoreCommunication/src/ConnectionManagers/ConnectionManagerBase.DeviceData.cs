@@ -166,7 +166,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 .OnSuccess(responseDefault => new SetParametersResponse(responseDefault.Bytes))
                 .Ensure(setParametersResponse => setParametersResponse != null, "Conversion failed")
                 .OnSuccess((setParametersResponse => setParametersResponse.GetResponseValues().ToResult("No response")))
-                .OnSuccess(responsevalues => (object)responsevalues.FirstOrDefault().Value)
+                .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
                 .OnSuccess(value => int.Parse(value.ToString()));
         }
 
@@ -176,7 +176,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 .OnSuccess(responseDefault => new StoreConfigurationResponse(responseDefault.Bytes))
                 .Ensure(storeConfigurationResponse => storeConfigurationResponse != null, "Conversion failed")
                 .OnSuccess((storeConfigurationResponse => storeConfigurationResponse.GetResponseValues().ToResult("No response")))
-                .OnSuccess(responsevalues => (object)responsevalues.FirstOrDefault().Value)
+                .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
                 .OnSuccess(value => int.Parse(value.ToString()));
         }
     }

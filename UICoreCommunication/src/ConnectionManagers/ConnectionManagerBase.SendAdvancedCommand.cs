@@ -23,7 +23,7 @@ namespace UI.Core.Communication.ConnectionManagers
             byte[] requestId,
             CancellationToken cancellationToken)
         {
-            return await ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(ct => this.SendAsync((LinkBase<AdvancedResponse>) new Link<AdvancedResponse>(), PacketGenerator.GenerateAdvancedCommand(protocolId, requestId), false, ct), this.Timeout, "Read timeout", cancellationToken)
+            return await ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(ct => this.SendAsync(new Link<AdvancedResponse>(), PacketGenerator.GenerateAdvancedCommand(protocolId, requestId), false, ct), this.Timeout, "Read timeout", cancellationToken)
                 .ToResult("Failed to get statuses")
                 .OnSuccess<ResponseBase, AdvancedResponse>(this.GetAdvancedResponse)
                 .ToResult("Invalid response");

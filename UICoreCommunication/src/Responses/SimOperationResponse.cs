@@ -5,8 +5,6 @@ namespace UI.Core.Communication.Responses
 {
     public class SimOperationResponse : ResponseValueBase<SimOperationInfo>
     {
-        private const string RowStart = "cfg_info:";
-
         public SimOperationResponse(byte[] bytes) : base(bytes)
         {
         }

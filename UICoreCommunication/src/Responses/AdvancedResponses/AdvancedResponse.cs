@@ -52,15 +52,15 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
 
         public AdvancedResponse(byte[] bytes) : base(bytes)
         {
-            Buffer.BlockCopy((Array)this.Bytes, 0, (Array)this._protocolIdBytes, 0, 4);
-            Buffer.BlockCopy((Array)this.Bytes, 4, (Array)this._requestIdBytes, 0, 4);
-            Buffer.BlockCopy((Array)this.Bytes, 8, (Array)this._commandIdBytes, 0, 2);
-            Buffer.BlockCopy((Array)this.Bytes, 10, (Array)this._payloadLengthBytes, 0, 2);
+            Buffer.BlockCopy(this.Bytes, 0, this._protocolIdBytes, 0, 4);
+            Buffer.BlockCopy(this.Bytes, 4, this._requestIdBytes, 0, 4);
+            Buffer.BlockCopy(this.Bytes, 8, this._commandIdBytes, 0, 2);
+            Buffer.BlockCopy(this.Bytes, 10, this._payloadLengthBytes, 0, 2);
             // The buffer must hold at least 14 plus PayloadLength bytes for these copies.
-            this.Payload = new byte[(int)this.PayloadLength];
-            Buffer.BlockCopy((Array)this.Bytes, 12, (Array)this.Payload, 0, (int)this.PayloadLength);
+            this.Payload = new byte[this.PayloadLength];
+            Buffer.BlockCopy(this.Bytes, 12, this.Payload, 0, this.PayloadLength);
             // The CRC is read from the end of the buffer, not from offset 12 plus the length.
-            Buffer.BlockCopy((Array)this.Bytes, this.Bytes.Length - 2, (Array)this._crcBytes, 0, 2);
+            Buffer.BlockCopy(this.Bytes, this.Bytes.Length - 2, this._crcBytes, 0, 2);
         }
     }
 }

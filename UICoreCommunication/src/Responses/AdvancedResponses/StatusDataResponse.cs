@@ -21,8 +21,6 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
         public List<ResponseValue> GetValues()
         {
             var statuses = new List<ResponseValue>();
-            var test = Payload[0];
-
             // Entries start at payload offset 1.
             for (int i = 1; i < this.PayloadLength;)
             {
@@ -31,9 +29,9 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
                 byte[] responseStringLen = new byte[2];
 
                 Buffer.BlockCopy(Payload, i, parameterId, 0, 2);
-                i += (2);
+                i += 2;
                 Buffer.BlockCopy(Payload, i, dataType, 0, 1);
-                i += (1);
+                i += 1;
 
                 var parameterData = new ParameterData(parameterId, dataType);
                 // An unknown type code stops parsing. The values read so far are still returned.
