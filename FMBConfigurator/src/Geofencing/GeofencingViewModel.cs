@@ -134,7 +134,7 @@ namespace FMB.Configurator.Geofencing
                         configuration.GeozoneCollection.ShapeType.ParameterType = "Byte";
                     }
 
-                    geozone.ShapeType = StateSwitchControl.Create(parameterId + 4, configuration.GeozoneCollection.ShapeType, 1);
+                    geozone.ShapeType = StateSwitchControl.Create(parameterId + 4, configuration.GeozoneCollection.ShapeType, (byte)ShapeType.Rectangle);
                 }
 
                 if (configuration.GeozoneCollection.FrameBorder != null)
