@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The first commit's parsers, each with good input and with input it rejects.</summary>
+    /// <summary>The library's parsers, each with good input and with input it rejects.</summary>
     public class ParserTests
     {
         private static byte[] Ascii(string text) => Encoding.ASCII.GetBytes(text);
